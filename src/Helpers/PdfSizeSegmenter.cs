@@ -48,7 +48,7 @@ namespace ExtractGARLALIO.Helpers
             {
                 // A licensed cap can only lower the requested size limit, never raise it. If the
                 // license lookup fails, the caller's limit is used unchanged.
-                var features = ExtractGARLALIO.Helpers.LicenseHelpers.GetLicensedFeatures();
+                var features = ExtractGARLALIO.LicenseHelpers.GetLicensedFeatures();
                 if (features != null)
                 {
                     if (maxSizeMb > features.MaxOutputMb)
