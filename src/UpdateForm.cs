@@ -71,6 +71,7 @@ namespace ExtractGARLALIO
             this.txtNotes.ReadOnly = true;
             this.txtNotes.ScrollBars = ScrollBars.Vertical;
             this.txtNotes.Size = new Size(448, 120);
+            this.txtNotes.TabStop = false;
             // 
             // btnDownload
             // 
