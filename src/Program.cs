@@ -9,7 +9,10 @@ namespace ExtractGARLALIO
         private static void Main()
         {
             Application.EnableVisualStyles();
-            Application.Run(new MainForm());
+            using (var mainForm = new MainForm())
+            {
+                Application.Run(mainForm);
+            }
         }
     }
 }
