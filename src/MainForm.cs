@@ -26,6 +26,9 @@ namespace ExtractGARLALIO
         private long _detectedPdfCount = 0;
         private ToolTip _copyTip;
         private long _globalPageCounter = 1;
+        // The running flatten and compress passes; Resume starts a new pass only once these ended.
+        private Task _flattenTask;
+        private Task _compressTask;
 
         private System.ComponentModel.IContainer components = null;
         private GroupBox grpSourceOutput;
@@ -420,6 +423,7 @@ namespace ExtractGARLALIO
                              catch { }
                          }
                      }
+                     catch (OperationCanceledException) { throw; }
                      catch { }
                      return (c, b);
                  }, token).ConfigureAwait(false);
@@ -634,7 +638,9 @@ namespace ExtractGARLALIO
             List<string> pdfFiles;
             try
             {
-                pdfFiles = Directory.EnumerateFiles(sourceDir, "*.pdf", SearchOption.AllDirectories).ToList();
+                // Files under the destination (inside the source when it was derived) are earlier
+                // output, such as the originals in completed, and not input.
+                pdfFiles = Directory.EnumerateFiles(sourceDir, "*.pdf", SearchOption.AllDirectories).Where(f => !Path.GetFullPath(f).StartsWith(destDir + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)).ToList();
             }
             catch (Exception ex)
             {
@@ -902,7 +908,7 @@ namespace ExtractGARLALIO
 
             // Safety guard: validate destination before any reset/delete
             var root = Path.GetPathRoot(fullDest) ?? string.Empty;
-            // Refuses a drive root, because the destination is deleted recursively below.
+            // Refuses a drive root, because the destination is reset below.
             // GetFullPath has already trimmed "C:\" to "C:", so the root is trimmed the same way
             // before the two are compared.
             if (string.Equals(fullDest, root?.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
@@ -932,17 +938,15 @@ namespace ExtractGARLALIO
                 }
             }
 
-            // Reset destination: remove existing and create fresh
+            // Reset destination: remove the earlier split output
             try
             {
-                if (Directory.Exists(fullDest))
-                {
-                    // Recursive delete of the whole destination, which removes earlier split
-                    // output, merged_pdfs and completed. The guards above must stay ahead of this
-                    // line.
-                    Directory.Delete(fullDest, true);
-                }
+                // Only page_N.pdf files and the flatten and compress state files go here, and
+                // merged_pdfs below; completed, Duplicate Files and any other file stay. The
+                // guards above must stay ahead of these lines.
                 Directory.CreateDirectory(fullDest);
+                foreach (var old in Directory.GetFiles(fullDest).Where(f => System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(f), @"^(page_\d+\.pdf|flatten\.state\.json|compress\.state\.json)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)))
+                    File.Delete(old);
                 // Recreate common subfolders upfront
                 var mergedFolder = Path.Combine(fullDest, "merged_pdfs");
                 if (Directory.Exists(mergedFolder)) Directory.Delete(mergedFolder, true);
@@ -1300,9 +1304,10 @@ namespace ExtractGARLALIO
                 catch { }
             });
 
-            // Started without awaiting. The result defaults to Completed, and the finally block
-            // posts the final button and status state.
-            Task.Run(() =>
+            // Started without awaiting. The result defaults to Completed, a failure is shown and
+            // ends the run as cancelled, and the finally block posts the final button and status
+            // state.
+            _flattenTask = Task.Run(() =>
             {
                 ExtractGARLALIO.Helpers.FlattenResult result = ExtractGARLALIO.Helpers.FlattenResult.Completed;
                 try
@@ -1311,6 +1316,11 @@ namespace ExtractGARLALIO
                     try { dpiValue = (int)numDpi.Value; } catch { dpiValue = 150; }
                     // Flattening works on the destination folder, not the source.
                     result = ExtractGARLALIO.Helpers.PdfFlattener.FlattenPagesInFolder(fullDest, progress, dpiValue);
+                }
+                catch (Exception ex)
+                {
+                    result = ExtractGARLALIO.Helpers.FlattenResult.Cancelled;
+                    this.BeginInvoke(new System.Action(() => MessageBox.Show("An error occurred while flattening PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                 }
                 finally
                 {
@@ -1380,6 +1390,9 @@ namespace ExtractGARLALIO
                 try { btnPauseFlatten.Visible = true; } catch { }
                 try { btnCancelFlatten.Visible = false; } catch { }
 
+                // A pass that has not stopped yet goes on by itself now that the flag is clear.
+                if (_flattenTask != null && !_flattenTask.IsCompleted) return;
+
                 // Resume starts a new flatten pass over the folder in the destination box, using
                 // the current DPI.
                 var destDir = txtDest.Text;
@@ -1407,12 +1420,17 @@ namespace ExtractGARLALIO
                     catch { }
                 });
 
-                Task.Run(() =>
+                _flattenTask = Task.Run(() =>
                 {
                     Helpers.FlattenResult result = Helpers.FlattenResult.Completed;
                     try
                     {
                         result = Helpers.PdfFlattener.FlattenPagesInFolder(destDir, progress, dpi);
+                    }
+                    catch (Exception ex)
+                    {
+                        result = Helpers.FlattenResult.Cancelled;
+                        this.BeginInvoke(new System.Action(() => MessageBox.Show("An error occurred while flattening PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                     }
                     finally
                     {
@@ -1574,9 +1592,16 @@ namespace ExtractGARLALIO
             // LongRunning asks for a dedicated thread, so a long Ghostscript run does not hold a
             // pool thread.
             var t = Task.Factory.StartNew(() => ExtractGARLALIO.Helpers.PdfCompressor.CompressPagesInFolder(destDirResolved, progress, dpi, jpegQuality, colorMode), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            _compressTask = t;
             try
             {
                 compressResult = await t.ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                // A failure is shown and ends the run as cancelled, not as complete.
+                compressResult = ExtractGARLALIO.Helpers.CompressResult.Cancelled;
+                this.BeginInvoke(new System.Action(() => MessageBox.Show("An error occurred while compressing PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
             }
             finally
             {
@@ -1636,6 +1661,9 @@ namespace ExtractGARLALIO
                 try { btnResumeCompress.Visible = false; } catch { }
                 try { btnPauseCompress.Visible = true; } catch { }
 
+                // A run that has not stopped yet goes on by itself now that the flag is clear.
+                if (_compressTask != null && !_compressTask.IsCompleted) return;
+
                 // Resume reads the destination, DPI and color settings again, so any changes made
                 // while paused apply to the rest of the run.
                 var destDir = txtDest.Text;
@@ -1667,7 +1695,7 @@ namespace ExtractGARLALIO
                     catch { }
                 });
 
-                Task.Run(async () =>
+                _compressTask = Task.Run(async () =>
                 {
                     ExtractGARLALIO.Helpers.CompressResult result = ExtractGARLALIO.Helpers.CompressResult.Completed;
                     // Same dedicated-thread start as the first run. The outer Task.Run lets the
@@ -1676,6 +1704,11 @@ namespace ExtractGARLALIO
                     try
                     {
                         result = await t.ConfigureAwait(false);
+                    }
+                    catch (Exception ex)
+                    {
+                        result = ExtractGARLALIO.Helpers.CompressResult.Cancelled;
+                        this.BeginInvoke(new System.Action(() => MessageBox.Show("An error occurred while compressing PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                     }
                     finally
                     {

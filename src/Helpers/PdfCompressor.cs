@@ -68,7 +68,8 @@ namespace ExtractGARLALIO.Helpers
             try
             {
                 var path = GetStatePath(folder);
-                if (!File.Exists(path)) return (0, 0, false);
+                // -1 lies below every page number, so a first run includes page_0.
+                if (!File.Exists(path)) return (-1, 0, false);
                 var text = File.ReadAllText(path);
                 int last = 0, total = 0; bool completed = false;
                 try
@@ -110,7 +111,7 @@ namespace ExtractGARLALIO.Helpers
             catch (Exception ex)
             {
                 Console.WriteLine("Warning: unable to read compress state: " + ex.Message);
-                return (0, 0, false);
+                return (-1, 0, false);
             }
         }
 
@@ -188,7 +189,7 @@ namespace ExtractGARLALIO.Helpers
             // Resume position is the 1-based rank of the last processed page among the files now
             // present, not its page number. Example: pages 1, 3, 7 with last index 3 gives 2 of 3
             // done (66%). If that page was removed since, progress restarts the count at 0.
-            if (lastProcessedIndex != 0 && posMap.TryGetValue(lastProcessedIndex, out var posLast))
+            if (lastProcessedIndex >= 0 && posMap.TryGetValue(lastProcessedIndex, out var posLast))
             {
                 pagesCompleted = posLast;
             }
@@ -280,8 +281,10 @@ namespace ExtractGARLALIO.Helpers
                             {
                                 // Lower priority to avoid starving UI
                                 try { p.PriorityClass = ProcessPriorityClass.BelowNormal; } catch { }
-                                // Stderr is read to the end before WaitForExit so a full pipe
-                                // cannot block the child while this thread waits on it.
+                                // Stdout is drained in the background and stderr is read to the
+                                // end before WaitForExit, so neither full pipe can block the child
+                                // while this thread waits on it.
+                                p.BeginOutputReadLine();
                                 stderr = p.StandardError.ReadToEnd();
                                 p.WaitForExit();
                                 exitCode = p.ExitCode;

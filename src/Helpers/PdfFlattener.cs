@@ -83,15 +83,16 @@ namespace ExtractGARLALIO.Helpers
         }
 
         /// <summary>
-        /// Returns (0, 0, false) when the file is missing or unreadable, which means "start from
-        /// the beginning". Any field that fails to parse stays at its default of 0 or false.
+        /// Returns (-1, 0, false) when the file is missing or unreadable, which means "start from
+        /// the beginning": -1 lies below every page number, page_0 included. Any field that fails
+        /// to parse stays at its default of 0 or false.
         /// </summary>
         private static (System.Int32 LastProcessedIndex, System.Int32 TotalPages, System.Boolean IsCompleted) LoadState(System.String folder)
         {
             try
             {
                 System.String state = GetStatePath(folder);
-                if (!System.IO.File.Exists(state)) return (0, 0, false);
+                if (!System.IO.File.Exists(state)) return (-1, 0, false);
                 System.String txt = System.IO.File.ReadAllText(state);
                 // Very small manual parse to avoid extra JSON dependency in .NET Framework
                 System.Int32 lastIndex = 0;
@@ -137,7 +138,7 @@ namespace ExtractGARLALIO.Helpers
             catch (System.Exception ex)
             {
                 System.Console.WriteLine("Warning: unable to read flatten state: " + ex.Message);
-                return (0, 0, false);
+                return (-1, 0, false);
             }
         }
 
@@ -233,7 +234,7 @@ namespace ExtractGARLALIO.Helpers
             var processed = 0;
             // Progress restarts from the position of the last processed file. Example: if 40 files
             // exist and index 12 is the 12th, a resumed run starts at 12/40, which is 30%.
-            if (lastProcessedIndex != 0 && indexToOrdinal.TryGetValue(lastProcessedIndex, out var lastOrdinal))
+            if (lastProcessedIndex >= 0 && indexToOrdinal.TryGetValue(lastProcessedIndex, out var lastOrdinal))
             {
                 processed = lastOrdinal;
             }
@@ -293,7 +294,9 @@ namespace ExtractGARLALIO.Helpers
                             // Try to get the page text
                             System.String pageText = null;
                             try { pageText = doc.GetPdfText(0); } catch { pageText = null; }
-                            if (System.String.IsNullOrWhiteSpace(pageText))
+                            // GetPdfText gives an empty string, never null, for a page without
+                            // text, so null here means extraction failed.
+                            if (pageText != null && System.String.IsNullOrWhiteSpace(pageText))
                             {
                                 shouldFlatten = false;
                             }

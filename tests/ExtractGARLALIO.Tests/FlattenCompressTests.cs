@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.IO;
+using System.Threading.Tasks;
 using ExtractGARLALIO.Helpers;
 using Xunit;
 
@@ -70,6 +72,18 @@ namespace ExtractGARLALIO.Tests
             }
             finally { PdfFlattener.ResetRequests(); }
         }
+        [Fact]
+        public void Flatten_PageNumberedZeroIsFlattenedOnAFirstRun()
+        {
+            var folder = TestPdfs.NewFolder();
+            var page = Path.Combine(folder, "page_0.pdf");
+            TestPdfs.TextPages(page, 200);
+            PdfFlattener.ResetRequests();
+
+            Assert.Equal(FlattenResult.Completed, PdfFlattener.FlattenPagesInFolder(folder, null, 50));
+            Assert.True(IsStamped(page));
+        }
+
         private static string ImageFolder(int pages)
         {
             var folder = TestPdfs.NewFolder();
@@ -92,6 +106,23 @@ namespace ExtractGARLALIO.Tests
                 Assert.Equal(new[] { 72 }, TestPdfs.PageWidths(file));
             }
             Assert.Equal(2, Directory.GetFiles(folder).Length);
+        }
+
+        [Fact]
+        public async Task Compress_FinishesWhenGhostscriptFillsItsOutputPipe()
+        {
+            // Ghostscript prints a line per page and per substituted font on standard output:
+            // 700 such pages give more than a pipe holds.
+            var folder = TestPdfs.NewFolder();
+            var page = Path.Combine(folder, "page_1.pdf");
+            TestPdfs.UnembeddedFontPages(page, 700);
+            PdfCompressor.ResetRequests();
+
+            var run = Task.Run(() => PdfCompressor.CompressPagesInFolder(folder, null, 72));
+            Assert.True(await Task.WhenAny(run, Task.Delay(TimeSpan.FromMinutes(2))) == run, "compression did not finish");
+            Assert.Equal(CompressResult.Completed, await run);
+            Assert.Equal(700, TestPdfs.PageWidths(page).Length);
+            Assert.Single(Directory.GetFiles(folder));
         }
 
         [Fact]

@@ -47,6 +47,37 @@ namespace ExtractGARLALIO.Tests
                 $"{size} {size} 8 [{size} 0 0 {size} 0 0] {{ {size * 3} string dup length 1 sub 0 1 3 -1 roll {{ 1 index exch rand 256 mod put }} for }} false 3 colorimage showpage");
         }
 
+        /// <summary>
+        /// A PDF written by hand with one page per font, each font a standard one that is not
+        /// embedded, so Ghostscript reports loading a substitute for every page.
+        /// </summary>
+        public static void UnembeddedFontPages(string path, int pages)
+        {
+            const string content = "BT /F1 12 Tf 10 50 Td (Text) Tj ET";
+            var objects = new System.Collections.Generic.List<string>
+            {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [" + string.Join(" ", Enumerable.Range(0, pages).Select(i => (4 + 2 * i) + " 0 R")) + $"] /Count {pages} /MediaBox [0 0 200 100] >>",
+                $"<< /Length {content.Length} >>\nstream\n{content}\nendstream"
+            };
+            for (var i = 0; i < pages; i++)
+            {
+                objects.Add($"<< /Type /Page /Parent 2 0 R /Contents 3 0 R /Resources << /Font << /F1 {5 + 2 * i} 0 R >> >> >>");
+                objects.Add($"<< /Type /Font /Subtype /Type1 /BaseFont /Font{i} >>");
+            }
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var offsets = new StringBuilder();
+            for (var i = 0; i < objects.Count; i++)
+            {
+                offsets.Append(pdf.Length.ToString("D10")).Append(" 00000 n \n");
+                pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+            }
+            var xref = pdf.Length;
+            pdf.Append($"xref\n0 {objects.Count + 1}\n0000000000 65535 f \n").Append(offsets);
+            pdf.Append($"trailer\n<< /Size {objects.Count + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+            File.WriteAllText(path, pdf.ToString(), Encoding.ASCII);
+        }
+
         private static void Make(string path, string postScript)
         {
             var psFile = path + ".ps";
