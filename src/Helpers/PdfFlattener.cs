@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -18,15 +17,15 @@ namespace ExtractGARLALIO.Helpers
     internal static class PdfFlattener
     {
         // When true, flattening should pause at the next convenient point.
-        public static volatile System.Boolean PauseRequested = false;
+        public static volatile bool PauseRequested = false;
         // When true, flattening should stop and raise a cancellation.
-        public static volatile System.Boolean CancelRequested = false;
+        public static volatile bool CancelRequested = false;
 
         /// <summary>
         /// The state file lives inside the processed folder, so each folder resumes independently
         /// of any other.
         /// </summary>
-        private const System.String StateFileName = "flatten.state.json";
+        private const string StateFileName = "flatten.state.json";
 
         /// <summary>
         /// Call this before starting a new run; both flags are static and stay set after a Paused
@@ -38,9 +37,9 @@ namespace ExtractGARLALIO.Helpers
             CancelRequested = false;
         }
 
-        private static System.String GetStatePath(System.String folder)
+        private static string GetStatePath(string folder)
         {
-            return System.IO.Path.Combine(folder, StateFileName);
+            return Path.Combine(folder, StateFileName);
         }
 
         /// <summary>
@@ -48,37 +47,37 @@ namespace ExtractGARLALIO.Helpers
         /// continues even when it can't persist progress; the next run then restarts from the last
         /// state that was written.
         /// </summary>
-        private static void SaveState(System.String folder, System.Int32 lastProcessedIndex, System.Int32 totalPages, System.Boolean isCompleted)
+        private static void SaveState(string folder, int lastProcessedIndex, int totalPages, bool isCompleted)
         {
             try
             {
-                System.String json = "{" +
+                string json = "{" +
                     $"\"lastProcessedPageIndex\":{lastProcessedIndex}," +
                     $"\"totalPages\":{totalPages}," +
                     $"\"isCompleted\":{(isCompleted ? "true" : "false")}" +
                     "}";
 
                 // Write to temp file first and move atomically where possible
-                System.String tmp = GetStatePath(folder) + ".tmp";
+                string tmp = GetStatePath(folder) + ".tmp";
                 // The full text goes to a .tmp file first, so a crash mid-write leaves the
                 // previous state file intact rather than a truncated one.
-                System.IO.File.WriteAllText(tmp, json);
+                File.WriteAllText(tmp, json);
                 try
                 {
-                    if (System.IO.File.Exists(GetStatePath(folder)))
+                    if (File.Exists(GetStatePath(folder)))
                     {
                         // File.Move on .NET Framework throws if the destination exists, so the old
                         // state must be removed first. If the delete fails, the Move below throws
                         // and the outer catch logs it.
-                        System.IO.File.Delete(GetStatePath(folder));
+                        File.Delete(GetStatePath(folder));
                     }
                 }
                 catch { }
-                System.IO.File.Move(tmp, GetStatePath(folder));
+                File.Move(tmp, GetStatePath(folder));
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                System.Console.WriteLine("Warning: unable to write flatten state: " + ex.Message);
+                Console.WriteLine("Warning: unable to write flatten state: " + ex.Message);
             }
         }
 
@@ -87,57 +86,57 @@ namespace ExtractGARLALIO.Helpers
         /// the beginning": -1 lies below every page number, page_0 included. Any field that fails
         /// to parse stays at its default of 0 or false.
         /// </summary>
-        private static (System.Int32 LastProcessedIndex, System.Int32 TotalPages, System.Boolean IsCompleted) LoadState(System.String folder)
+        private static (int LastProcessedIndex, int TotalPages, bool IsCompleted) LoadState(string folder)
         {
             try
             {
-                System.String state = GetStatePath(folder);
-                if (!System.IO.File.Exists(state)) return (-1, 0, false);
-                System.String txt = System.IO.File.ReadAllText(state);
+                string state = GetStatePath(folder);
+                if (!File.Exists(state)) return (-1, 0, false);
+                string txt = File.ReadAllText(state);
                 // Very small manual parse to avoid extra JSON dependency in .NET Framework
-                System.Int32 lastIndex = 0;
-                System.Int32 total = 0;
-                System.Boolean completed = false;
+                int lastIndex = 0;
+                int total = 0;
+                bool completed = false;
                 try
                 {
-                    System.String key = "\"lastProcessedPageIndex\":";
-                    System.Int32 idx = txt.IndexOf(key, System.StringComparison.OrdinalIgnoreCase);
+                    string key = "\"lastProcessedPageIndex\":";
+                    int idx = txt.IndexOf(key, StringComparison.OrdinalIgnoreCase);
                     if (idx >= 0)
                     {
                         idx += key.Length;
                         // The value ends at the first comma, closing brace or space after the key.
                         // For "lastProcessedPageIndex":42,... this gives "42".
-                        System.Int32 end = txt.IndexOfAny(new System.Char[] { ',', '}', ' ' }, idx);
-                        System.String num = txt.Substring(idx, (end > idx ? end - idx : txt.Length - idx)).Trim().TrimEnd(',');
-                        System.Int32.TryParse(num, out lastIndex);
+                        int end = txt.IndexOfAny(new char[] { ',', '}', ' ' }, idx);
+                        string num = txt.Substring(idx, (end > idx ? end - idx : txt.Length - idx)).Trim().TrimEnd(',');
+                        int.TryParse(num, out lastIndex);
                     }
                     key = "\"totalPages\":";
-                    idx = txt.IndexOf(key, System.StringComparison.OrdinalIgnoreCase);
+                    idx = txt.IndexOf(key, StringComparison.OrdinalIgnoreCase);
                     if (idx >= 0)
                     {
                         idx += key.Length;
-                        System.Int32 end = txt.IndexOfAny(new System.Char[] { ',', '}', ' ' }, idx);
-                        System.String num = txt.Substring(idx, (end > idx ? end - idx : txt.Length - idx)).Trim().TrimEnd(',');
-                        System.Int32.TryParse(num, out total);
+                        int end = txt.IndexOfAny(new char[] { ',', '}', ' ' }, idx);
+                        string num = txt.Substring(idx, (end > idx ? end - idx : txt.Length - idx)).Trim().TrimEnd(',');
+                        int.TryParse(num, out total);
                     }
                     key = "\"isCompleted\":";
-                    idx = txt.IndexOf(key, System.StringComparison.OrdinalIgnoreCase);
+                    idx = txt.IndexOf(key, StringComparison.OrdinalIgnoreCase);
                     if (idx >= 0)
                     {
                         idx += key.Length;
-                        System.Int32 end = txt.IndexOfAny(new System.Char[] { ',', '}', ' ' }, idx);
-                        System.String s = txt.Substring(idx, (end > idx ? end - idx : txt.Length - idx)).Trim().TrimEnd(',');
+                        int end = txt.IndexOfAny(new char[] { ',', '}', ' ' }, idx);
+                        string s = txt.Substring(idx, (end > idx ? end - idx : txt.Length - idx)).Trim().TrimEnd(',');
                         // Only the literal true counts as completed; any other value reads as not
                         // completed.
-                        completed = s.Equals("true", System.StringComparison.OrdinalIgnoreCase);
+                        completed = s.Equals("true", StringComparison.OrdinalIgnoreCase);
                     }
                 }
                 catch { }
                 return (lastIndex, total, completed);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                System.Console.WriteLine("Warning: unable to read flatten state: " + ex.Message);
+                Console.WriteLine("Warning: unable to read flatten state: " + ex.Message);
                 return (-1, 0, false);
             }
         }
@@ -153,14 +152,14 @@ namespace ExtractGARLALIO.Helpers
         /// Returns FlattenResult indicating Completed, Paused or Cancelled.
         /// </summary>
         public static FlattenResult FlattenPagesInFolder(
-            System.String folder,
-            Action<System.Int32, System.String> progressCallback = null,
-            System.Int32 dpi = 150)
+            string folder,
+            Action<int, string> progressCallback = null,
+            int dpi = 150)
         {
             // Parameters are validated before any file is touched, so a bad folder never creates
             // or alters a state file.
-            if (System.String.IsNullOrWhiteSpace(folder)) throw new ArgumentException("folder must be provided.", nameof(folder));
-            if (!System.IO.Directory.Exists(folder)) throw new System.IO.DirectoryNotFoundException(folder);
+            if (string.IsNullOrWhiteSpace(folder)) throw new ArgumentException("folder must be provided.", nameof(folder));
+            if (!Directory.Exists(folder)) throw new DirectoryNotFoundException(folder);
 
             // Pattern for expected files
             var pattern = @"^page_(\d+)\.pdf$";
@@ -169,8 +168,8 @@ namespace ExtractGARLALIO.Helpers
             // Only names of the form page_<digits>.pdf are taken, ordered by their numeric index,
             // so page_10 comes after page_9. The temporary GUID-named outputs never match the
             // pattern, and int.Parse throws if the digit run overflows Int32.
-            var files = System.IO.Directory.GetFiles(folder, "*.pdf", System.IO.SearchOption.TopDirectoryOnly)
-                .Select(p => new { Path = p, Name = System.IO.Path.GetFileName(p) })
+            var files = Directory.GetFiles(folder, "*.pdf", SearchOption.TopDirectoryOnly)
+                .Select(p => new { Path = p, Name = Path.GetFileName(p) })
                 .Where(x => regex.IsMatch(x.Name))
                 .Select(x => new { Path = x.Path, Index = int.Parse(regex.Match(x.Name).Groups[1].Value) })
                 .OrderBy(x => x.Index)
@@ -179,7 +178,7 @@ namespace ExtractGARLALIO.Helpers
             var total = files.Count;
             if (total == 0)
             {
-                if (progressCallback != null) progressCallback(100, System.String.Empty);
+                if (progressCallback != null) progressCallback(100, string.Empty);
                 return FlattenResult.Completed;
             }
 
@@ -196,11 +195,11 @@ namespace ExtractGARLALIO.Helpers
                 try
                 {
                     var sp2 = GetStatePath(folder);
-                    if (System.IO.File.Exists(sp2)) System.IO.File.Delete(sp2);
+                    if (File.Exists(sp2)) File.Delete(sp2);
                 }
                 catch { }
 
-                if (progressCallback != null) progressCallback(100, System.String.Empty);
+                if (progressCallback != null) progressCallback(100, string.Empty);
                 return FlattenResult.Completed;
             }
 
@@ -216,16 +215,16 @@ namespace ExtractGARLALIO.Helpers
                 try
                 {
                     var sp = GetStatePath(folder);
-                    if (System.IO.File.Exists(sp)) System.IO.File.Delete(sp);
+                    if (File.Exists(sp)) File.Delete(sp);
                 }
                 catch { }
-                if (progressCallback != null) progressCallback(100, System.String.Empty);
+                if (progressCallback != null) progressCallback(100, string.Empty);
                 return FlattenResult.Completed;
             }
 
             // Map index -> ordinal for progress reporting
-            var indexToOrdinal = new System.Collections.Generic.Dictionary<System.Int32, System.Int32>(total);
-            for (System.Int32 i = 0; i < files.Count; i++)
+            var indexToOrdinal = new Dictionary<int, int>(total);
+            for (int i = 0; i < files.Count; i++)
             {
                 indexToOrdinal[files[i].Index] = i + 1;
             }
@@ -249,14 +248,14 @@ namespace ExtractGARLALIO.Helpers
                     if (CancelRequested)
                     {
                         SaveState(folder, lastProcessedIndex, total, false);
-                        var pct2 = (System.Int32)((processed * 100L) / System.Math.Max(1, total));
-                        if (progressCallback != null) progressCallback(System.Math.Max(0, System.Math.Min(100, pct2)), path);
+                        var pct2 = (int)((processed * 100L) / Math.Max(1, total));
+                        if (progressCallback != null) progressCallback(Math.Max(0, Math.Min(100, pct2)), path);
                         return FlattenResult.Cancelled;
                     }
 
                     // First: check incremental metadata in PdfSharp to avoid expensive
                     // work on files we've previously flattened.
-                    System.Boolean skip = false;
+                    bool skip = false;
                     try
                     {
                         // A page stamped /FlattenedBy by an earlier run is skipped, which stops an
@@ -269,7 +268,7 @@ namespace ExtractGARLALIO.Helpers
                                 if (doc.Info.Elements.ContainsKey("/FlattenedBy"))
                                 {
                                     var val = doc.Info.Elements["/FlattenedBy"];
-                                    if (val != null && val.ToString().IndexOf("ExtractGARLALIO", System.StringComparison.OrdinalIgnoreCase) >= 0)
+                                    if (val != null && val.ToString().IndexOf("ExtractGARLALIO", StringComparison.OrdinalIgnoreCase) >= 0)
                                     {
                                         skip = true;
                                     }
@@ -277,13 +276,13 @@ namespace ExtractGARLALIO.Helpers
                             }
                         }
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
-                        System.Console.WriteLine("Warning: unable to read metadata for '" + path + "': " + ex.Message);
+                        Console.WriteLine("Warning: unable to read metadata for '" + path + "': " + ex.Message);
                     }
 
                         // Determine whether page appears to have extractable text
-                        System.Boolean shouldFlatten = true;
+                        bool shouldFlatten = true;
                     // A page with no extractable text, or only whitespace, gains nothing from
                     // rasterizing and is left as it is. If text extraction fails, the page is
                     // flattened anyway.
@@ -292,19 +291,19 @@ namespace ExtractGARLALIO.Helpers
                         using (var doc = PdfiumViewer.PdfDocument.Load(path))
                         {
                             // Try to get the page text
-                            System.String pageText = null;
+                            string pageText = null;
                             try { pageText = doc.GetPdfText(0); } catch { pageText = null; }
                             // GetPdfText gives an empty string, never null, for a page without
                             // text, so null here means extraction failed.
-                            if (pageText != null && System.String.IsNullOrWhiteSpace(pageText))
+                            if (pageText != null && string.IsNullOrWhiteSpace(pageText))
                             {
                                 shouldFlatten = false;
                             }
                         }
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
-                        System.Console.WriteLine("Warning: text extraction failed for '" + path + "': " + ex.Message);
+                        Console.WriteLine("Warning: text extraction failed for '" + path + "': " + ex.Message);
                         shouldFlatten = true;
                     }
 
@@ -315,8 +314,8 @@ namespace ExtractGARLALIO.Helpers
                         processed++;
                         lastProcessedIndex = file.Index;
                         SaveState(folder, lastProcessedIndex, total, false);
-                        var pctSkip = (System.Int32)((processed * 100L) / System.Math.Max(1, total));
-                        pctSkip = System.Math.Min(100, System.Math.Max(0, pctSkip));
+                        var pctSkip = (int)((processed * 100L) / Math.Max(1, total));
+                        pctSkip = Math.Min(100, Math.Max(0, pctSkip));
                         if (progressCallback != null) progressCallback(pctSkip, path);
                         if (CancelRequested)
                         {
@@ -333,7 +332,7 @@ namespace ExtractGARLALIO.Helpers
                     }
 
                     // Render page to image and rebuild single-page PDF
-                    var tempOut = System.IO.Path.Combine(folder, System.Guid.NewGuid().ToString("N") + ".pdf");
+                    var tempOut = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".pdf");
                     var success = false;
                     try
                     {
@@ -341,8 +340,8 @@ namespace ExtractGARLALIO.Helpers
                         {
                             var pageSize = pdfium.PageSizes[0]; // points (1/72 inch)
                             // Compute target pixel dimensions from dpi
-                            var width = System.Math.Max(1, (System.Int32)System.Math.Ceiling(pageSize.Width * dpi / 72.0));
-                            var height = System.Math.Max(1, (System.Int32)System.Math.Ceiling(pageSize.Height * dpi / 72.0));
+                            var width = Math.Max(1, (int)Math.Ceiling(pageSize.Width * dpi / 72.0));
+                            var height = Math.Max(1, (int)Math.Ceiling(pageSize.Height * dpi / 72.0));
 
                             using (var image = pdfium.Render(0, width, height, dpi, dpi, PdfRenderFlags.Annotations))
                             {
@@ -353,17 +352,17 @@ namespace ExtractGARLALIO.Helpers
                                     // The output page keeps the original size in points. Only the
                                     // content changes to a bitmap, so the printed size stays the
                                     // same.
-                                    outPage.Width = PdfSharp.Drawing.XUnit.FromPoint(pageSize.Width);
-                                    outPage.Height = PdfSharp.Drawing.XUnit.FromPoint(pageSize.Height);
+                                    outPage.Width = XUnit.FromPoint(pageSize.Width);
+                                    outPage.Height = XUnit.FromPoint(pageSize.Height);
 
-                                    using (var gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(outPage))
+                                    using (var gfx = XGraphics.FromPdfPage(outPage))
                                     {
                                         // Save image to memory and draw
-                                        using (var ms = new System.IO.MemoryStream())
+                                        using (var ms = new MemoryStream())
                                         {
                                             image.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                                             ms.Position = 0;
-                                            using (var xImg = PdfSharp.Drawing.XImage.FromStream(ms))
+                                            using (var xImg = XImage.FromStream(ms))
                                             {
                                                 gfx.DrawImage(xImg, 0, 0, outPage.Width.Point, outPage.Height.Point);
                                             }
@@ -375,11 +374,11 @@ namespace ExtractGARLALIO.Helpers
                                     {
                                         // This stamp is what the metadata check above looks for
                                         // when deciding to skip a page on later runs.
-                                        outDoc.Info.Elements["/FlattenedBy"] = new PdfSharp.Pdf.PdfString("ExtractGARLALIO");
+                                        outDoc.Info.Elements["/FlattenedBy"] = new PdfString("ExtractGARLALIO");
                                     }
-                                    catch (System.Exception ex)
+                                    catch (Exception ex)
                                     {
-                                        System.Console.WriteLine("Warning: unable to set metadata for '" + path + "': " + ex.Message);
+                                        Console.WriteLine("Warning: unable to set metadata for '" + path + "': " + ex.Message);
                                     }
 
                                     outDoc.Save(tempOut);
@@ -388,18 +387,18 @@ namespace ExtractGARLALIO.Helpers
                             }
                         }
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
-                        System.Console.WriteLine("Warning: render/rebuild failed for '" + path + "': " + ex.Message);
+                        Console.WriteLine("Warning: render/rebuild failed for '" + path + "': " + ex.Message);
                         // Cleanup temp out if partially created
-                        try { if (System.IO.File.Exists(tempOut)) System.IO.File.Delete(tempOut); } catch { }
+                        try { if (File.Exists(tempOut)) File.Delete(tempOut); } catch { }
                         // A page that fails to render is still recorded as processed, so a failing
                         // file doesn't block a resume. It stays unflattened and is not retried.
                         processed++;
                         lastProcessedIndex = file.Index;
                         SaveState(folder, lastProcessedIndex, total, false);
-                        var pctFail = (System.Int32)((processed * 100L) / System.Math.Max(1, total));
-                        if (progressCallback != null) progressCallback(System.Math.Min(100, System.Math.Max(0, pctFail)), path);
+                        var pctFail = (int)((processed * 100L) / Math.Max(1, total));
+                        if (progressCallback != null) progressCallback(Math.Min(100, Math.Max(0, pctFail)), path);
                         if (CancelRequested)
                         {
                             SaveState(folder, lastProcessedIndex, total, false);
@@ -418,8 +417,8 @@ namespace ExtractGARLALIO.Helpers
                         processed++;
                         lastProcessedIndex = file.Index;
                         SaveState(folder, lastProcessedIndex, total, false);
-                        var pctp = (System.Int32)((processed * 100L) / System.Math.Max(1, total));
-                        if (progressCallback != null) progressCallback(System.Math.Min(100, System.Math.Max(0, pctp)), path);
+                        var pctp = (int)((processed * 100L) / Math.Max(1, total));
+                        if (progressCallback != null) progressCallback(Math.Min(100, Math.Max(0, pctp)), path);
                         continue;
                     }
 
@@ -435,16 +434,16 @@ namespace ExtractGARLALIO.Helpers
                         try
                         {
                             // Attempt atomic replace where supported
-                            System.IO.File.Replace(tempOut, path, null);
+                            File.Replace(tempOut, path, null);
                         }
-                        catch (System.Exception repEx) when (repEx is System.PlatformNotSupportedException || repEx is System.IO.IOException || repEx is System.UnauthorizedAccessException)
+                        catch (Exception repEx) when (repEx is PlatformNotSupportedException || repEx is IOException || repEx is UnauthorizedAccessException)
                         {
                             // Fallback: delete target if it exists, then move temp into place
                             try
                             {
-                                if (System.IO.File.Exists(path))
+                                if (File.Exists(path))
                                 {
-                                    System.IO.File.Delete(path);
+                                    File.Delete(path);
                                 }
                             }
                             catch
@@ -455,19 +454,19 @@ namespace ExtractGARLALIO.Helpers
 
                             // If the delete above failed, this Move throws and the outer catch
                             // removes the temp file.
-                            System.IO.File.Move(tempOut, path);
+                            File.Move(tempOut, path);
                         }
                     }
-                    catch (System.Exception repEx)
+                    catch (Exception repEx)
                     {
                         // Final fallback: report and cleanup temp so UI doesn't stick
-                        System.Console.WriteLine("Failed to replace original with flattened PDF for '" + path + "': " + repEx.Message);
-                        try { if (System.IO.File.Exists(tempOut)) System.IO.File.Delete(tempOut); } catch { }
+                        Console.WriteLine("Failed to replace original with flattened PDF for '" + path + "': " + repEx.Message);
+                        try { if (File.Exists(tempOut)) File.Delete(tempOut); } catch { }
                         processed++;
                         lastProcessedIndex = file.Index;
                         SaveState(folder, lastProcessedIndex, total, false);
-                        var pctf = (System.Int32)((processed * 100L) / System.Math.Max(1, total));
-                        if (progressCallback != null) progressCallback(System.Math.Min(100, System.Math.Max(0, pctf)), path);
+                        var pctf = (int)((processed * 100L) / Math.Max(1, total));
+                        if (progressCallback != null) progressCallback(Math.Min(100, Math.Max(0, pctf)), path);
                         continue;
                     }
 
@@ -475,8 +474,8 @@ namespace ExtractGARLALIO.Helpers
                     processed++;
                     lastProcessedIndex = file.Index;
                     SaveState(folder, lastProcessedIndex, total, false);
-                    var pct = (System.Int32)((processed * 100L) / System.Math.Max(1, total));
-                    pct = System.Math.Min(100, System.Math.Max(0, pct));
+                    var pct = (int)((processed * 100L) / Math.Max(1, total));
+                    pct = Math.Min(100, Math.Max(0, pct));
                     if (progressCallback != null) progressCallback(pct, path);
 
                     // Check cancel/pause after heavy work
@@ -491,16 +490,16 @@ namespace ExtractGARLALIO.Helpers
                         return FlattenResult.Paused;
                     }
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     // This catch-all also advances past the file, so one bad page never stops the
                     // rest of the run.
-                    System.Console.WriteLine("Warning: failed to flatten '" + path + "': " + ex.Message);
+                    Console.WriteLine("Warning: failed to flatten '" + path + "': " + ex.Message);
                     processed++;
                     lastProcessedIndex = file.Index;
                     SaveState(folder, lastProcessedIndex, total, false);
-                    var pct = (System.Int32)((processed * 100L) / System.Math.Max(1, total));
-                    pct = System.Math.Min(100, System.Math.Max(0, pct));
+                    var pct = (int)((processed * 100L) / Math.Max(1, total));
+                    pct = Math.Min(100, Math.Max(0, pct));
                     if (progressCallback != null) progressCallback(pct, path);
                     if (CancelRequested)
                     {
@@ -521,8 +520,8 @@ namespace ExtractGARLALIO.Helpers
                         // Runs after every file, including ones that were skipped or failed, so
                         // native Pdfium handles are released before the next file is opened or
                         // replaced.
-                        System.GC.Collect();
-                        System.GC.WaitForPendingFinalizers();
+                        GC.Collect();
+                        GC.WaitForPendingFinalizers();
                     }
                     catch { }
                 }
@@ -534,10 +533,10 @@ namespace ExtractGARLALIO.Helpers
             try
             {
                 var sp = GetStatePath(folder);
-                if (System.IO.File.Exists(sp)) System.IO.File.Delete(sp);
+                if (File.Exists(sp)) File.Delete(sp);
             }
             catch { }
-            if (progressCallback != null) progressCallback(100, System.String.Empty);
+            if (progressCallback != null) progressCallback(100, string.Empty);
             return FlattenResult.Completed;
         }
     }
