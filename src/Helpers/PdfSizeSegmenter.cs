@@ -27,21 +27,21 @@ namespace ExtractGARLALIO.Helpers
         /// </summary>
         public static List<string> MergeSinglePagesIntoSegments(
             string sourceFolder,
-            System.Double maxSizeMb,
-            System.Int32 maxPages = 0,
+            double maxSizeMb,
+            int maxPages = 0,
             string outputPrefix = "merged",
-            System.Boolean overwrite = false,
-            Action<System.Int32, System.String> progress = null,
-            String outputFolder = null)
+            bool overwrite = false,
+            Action<int, string> progress = null,
+            string outputFolder = null)
         {
-            if (System.String.IsNullOrWhiteSpace(sourceFolder))
-                throw new System.ArgumentException("sourceFolder must be provided.", nameof(sourceFolder));
-            if (!System.IO.Directory.Exists(sourceFolder))
-                throw new System.IO.DirectoryNotFoundException(sourceFolder);
+            if (string.IsNullOrWhiteSpace(sourceFolder))
+                throw new ArgumentException("sourceFolder must be provided.", nameof(sourceFolder));
+            if (!Directory.Exists(sourceFolder))
+                throw new DirectoryNotFoundException(sourceFolder);
             // The size limit must be positive, because a non-positive byte limit would put every
             // page in a file of its own.
-            if (maxSizeMb <= 0) throw new System.ArgumentOutOfRangeException(nameof(maxSizeMb), "maxSizeMb must be > 0.");
-            if (maxPages < 0) throw new System.ArgumentOutOfRangeException(nameof(maxPages), "maxPages cannot be negative.");
+            if (maxSizeMb <= 0) throw new ArgumentOutOfRangeException(nameof(maxSizeMb), "maxSizeMb must be > 0.");
+            if (maxPages < 0) throw new ArgumentOutOfRangeException(nameof(maxPages), "maxPages cannot be negative.");
 
             // Enforce license limits (if license present)
             try
@@ -59,23 +59,23 @@ namespace ExtractGARLALIO.Helpers
 
             // Example: 9.5 MB gives 9961472 bytes. The fraction is truncated when converting to
             // Int64.
-            var maxBytes = (System.Int64)(maxSizeMb * 1024.0 * 1024.0);
-            var created = new System.Collections.Generic.List<System.String>();
+            var maxBytes = (long)(maxSizeMb * 1024.0 * 1024.0);
+            var created = new List<string>();
 
             // Gather page_*.pdf files and sort by numeric page index
-            var files = System.IO.Directory.GetFiles(sourceFolder, "*.pdf", System.IO.SearchOption.TopDirectoryOnly);
+            var files = Directory.GetFiles(sourceFolder, "*.pdf", SearchOption.TopDirectoryOnly);
 
             // Build a mapping of page index (1..N) -> file path when filenames
             // follow the page_{n}.pdf convention. This guarantees we read pages
             // strictly in the expected order even if the file system returns
             // entries in an unexpected order.
-            var pageFileMap = new System.Collections.Generic.Dictionary<System.Int32, System.String>();
-            var pageNameRegex = new System.Text.RegularExpressions.Regex("^page_(\\d+)\\.pdf$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            var pageFileMap = new Dictionary<int, string>();
+            var pageNameRegex = new Regex("^page_(\\d+)\\.pdf$", RegexOptions.IgnoreCase);
             foreach (var f in files)
             {
-                var name = System.IO.Path.GetFileName(f);
+                var name = Path.GetFileName(f);
                 var m = pageNameRegex.Match(name);
-                if (m.Success && System.Int32.TryParse(m.Groups[1].Value, out var idx))
+                if (m.Success && int.TryParse(m.Groups[1].Value, out var idx))
                 {
                     // Index 0 is ignored, and for names that parse to the same number (page_1 and
                     // page_01) only the first one listed is kept.
@@ -90,8 +90,8 @@ namespace ExtractGARLALIO.Helpers
             {
                 // No page_*.pdf files found. Ensure the output folder exists so
                 // callers see a valid location and return no files.
-                var tentative = outputFolder ?? System.IO.Path.Combine(sourceFolder, "merged_pdfs");
-                try { System.IO.Directory.CreateDirectory(tentative); } catch { }
+                var tentative = outputFolder ?? Path.Combine(sourceFolder, "merged_pdfs");
+                try { Directory.CreateDirectory(tentative); } catch { }
                 return created;
             }
 
@@ -103,28 +103,28 @@ namespace ExtractGARLALIO.Helpers
             var totalPages = 0;
             // The per-file page counts are kept so that, if a file later fails to merge, progress
             // can still move forward by the pages it was counted with.
-            var pageCountMap = new System.Collections.Generic.Dictionary<System.String, System.Int32>(System.StringComparer.OrdinalIgnoreCase);
+            var pageCountMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             foreach (var f in orderedFiles)
             {
                 try
                 {
-                    using (var doc = PdfSharp.Pdf.IO.PdfReader.Open(f, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+                    using (var doc = PdfReader.Open(f, PdfDocumentOpenMode.Import))
                     {
-                        var count = System.Math.Max(0, doc.PageCount);
+                        var count = Math.Max(0, doc.PageCount);
                         pageCountMap[f] = count;
                         totalPages += count;
                     }
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
-                    System.Console.WriteLine("Warning: unable to read page file '" + f + "' to count pages: " + ex.Message);
+                    Console.WriteLine("Warning: unable to read page file '" + f + "' to count pages: " + ex.Message);
                     pageCountMap[f] = 0;
                 }
             }
 
             // Determine output folder and ensure it exists
-            var finalOutFolder = outputFolder ?? System.IO.Path.Combine(sourceFolder, "merged_pdfs");
-            System.IO.Directory.CreateDirectory(finalOutFolder);
+            var finalOutFolder = outputFolder ?? Path.Combine(sourceFolder, "merged_pdfs");
+            Directory.CreateDirectory(finalOutFolder);
 
             // The output folder is created even when there is nothing to merge, but the old
             // outputs are kept in that case.
@@ -137,20 +137,20 @@ namespace ExtractGARLALIO.Helpers
             {
                 // All old {prefix}_*.pdf files are removed regardless of the overwrite flag, so
                 // part numbering restarts at 1 and no stale parts remain mixed with new ones.
-                var toRemove = System.IO.Directory.GetFiles(finalOutFolder, outputPrefix + "_*.pdf", System.IO.SearchOption.TopDirectoryOnly);
+                var toRemove = Directory.GetFiles(finalOutFolder, outputPrefix + "_*.pdf", SearchOption.TopDirectoryOnly);
                 foreach (var f in toRemove)
                 {
-                    try { System.IO.File.Delete(f); }
-                    catch (System.Exception ex) { System.Console.WriteLine("Warning: unable to delete existing merged file '" + f + "': " + ex.Message); }
+                    try { File.Delete(f); }
+                    catch (Exception ex) { Console.WriteLine("Warning: unable to delete existing merged file '" + f + "': " + ex.Message); }
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                System.Console.WriteLine("Warning: failed to clear merged folder '" + finalOutFolder + "': " + ex.Message);
+                Console.WriteLine("Warning: failed to clear merged folder '" + finalOutFolder + "': " + ex.Message);
             }
 
-            PdfSharp.Pdf.PdfDocument current = null;
-            System.Int64 currentSize = 0;
+            PdfDocument current = null;
+            long currentSize = 0;
             var partIndex = 1;
             var processed = 0;
 
@@ -160,19 +160,19 @@ namespace ExtractGARLALIO.Helpers
                 {
                     // Estimate source file size to avoid repeated FileInfo calls in loop
                     long srcLen = 0;
-                    try { srcLen = new System.IO.FileInfo(file).Length; } catch { srcLen = 0; }
+                    try { srcLen = new FileInfo(file).Length; } catch { srcLen = 0; }
 
                     try
                     {
-                        using (var src = PdfSharp.Pdf.IO.PdfReader.Open(file, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+                        using (var src = PdfReader.Open(file, PdfDocumentOpenMode.Import))
                         {
                             var pagesCount = src.PageCount;
                             for (var p = 0; p < pagesCount; p++)
                             {
-                                if (current == null) current = new PdfSharp.Pdf.PdfDocument();
+                                if (current == null) current = new PdfDocument();
 
                                 // Estimate raw byte impact by evenly proportioning file size
-                                var estimated = pagesCount > 0 ? srcLen / System.Math.Max(1, pagesCount) : 0L;
+                                var estimated = pagesCount > 0 ? srcLen / Math.Max(1, pagesCount) : 0L;
                                 var willExceedPages = maxPages > 0 && current.PageCount >= maxPages;
                                 var willExceedSize = currentSize + estimated > maxBytes;
 
@@ -180,7 +180,7 @@ namespace ExtractGARLALIO.Helpers
                                 if (current.PageCount > 0 && (willExceedSize || willExceedPages))
                                 {
                                     // Save current
-                                    var outPath = System.IO.Path.Combine(finalOutFolder, System.String.Format("{0}_{1}.pdf", outputPrefix, partIndex++));
+                                    var outPath = Path.Combine(finalOutFolder, string.Format("{0}_{1}.pdf", outputPrefix, partIndex++));
                                     if (!overwrite)
                                     {
                                         // With overwrite off, an existing name gets a " (n)"
@@ -188,14 +188,14 @@ namespace ExtractGARLALIO.Helpers
                                         // mainly matters for files that could not be deleted.
                                         outPath = GetUniqueFilePath(outPath);
                                     }
-                                    using (var fs = System.IO.File.Create(outPath))
+                                    using (var fs = File.Create(outPath))
                                     {
                                         current.Save(fs, false);
                                     }
                                     created.Add(outPath);
 
                                     current.Dispose();
-                                    current = new PdfSharp.Pdf.PdfDocument();
+                                    current = new PdfDocument();
                                     currentSize = 0;
                                 }
 
@@ -205,8 +205,8 @@ namespace ExtractGARLALIO.Helpers
 
                                 try
                                 {
-                                    var pct = (System.Int32)((processed * 100L) / System.Math.Max(1, totalPages));
-                                    pct = System.Math.Max(0, System.Math.Min(100, pct));
+                                    var pct = (int)((processed * 100L) / Math.Max(1, totalPages));
+                                    pct = Math.Max(0, Math.Min(100, pct));
                                     if (progress != null) progress(pct, file);
                                 }
                                 catch { }
@@ -215,12 +215,12 @@ namespace ExtractGARLALIO.Helpers
                                 // save it alone and continue (to avoid creating an ever-empty file)
                                 if (current.PageCount == 1 && currentSize > maxBytes)
                                 {
-                                    var outPath = System.IO.Path.Combine(finalOutFolder, System.String.Format("{0}_{1}.pdf", outputPrefix, partIndex++));
+                                    var outPath = Path.Combine(finalOutFolder, string.Format("{0}_{1}.pdf", outputPrefix, partIndex++));
                                     if (!overwrite)
                                     {
                                         outPath = GetUniqueFilePath(outPath);
                                     }
-                                    using (var fs = System.IO.File.Create(outPath))
+                                    using (var fs = File.Create(outPath))
                                     {
                                         current.Save(fs, false);
                                     }
@@ -232,12 +232,12 @@ namespace ExtractGARLALIO.Helpers
                                 else if (maxPages > 0 && current != null && current.PageCount >= maxPages)
                                 {
                                     // If we've reached the page limit exactly, flush now
-                                    var outPath = System.IO.Path.Combine(finalOutFolder, System.String.Format("{0}_{1}.pdf", outputPrefix, partIndex++));
+                                    var outPath = Path.Combine(finalOutFolder, string.Format("{0}_{1}.pdf", outputPrefix, partIndex++));
                                     if (!overwrite)
                                     {
                                         outPath = GetUniqueFilePath(outPath);
                                     }
-                                    using (var fs = System.IO.File.Create(outPath))
+                                    using (var fs = File.Create(outPath))
                                     {
                                         current.Save(fs, false);
                                     }
@@ -249,12 +249,12 @@ namespace ExtractGARLALIO.Helpers
                             }
                         }
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
                         // If a file fails, the pages it already added stay in the current part and
                         // are also counted again below, so progress can overshoot. It is clamped
                         // to 100.
-                        System.Console.WriteLine("Warning: failed to process page file '" + file + "': " + ex.Message);
+                        Console.WriteLine("Warning: failed to process page file '" + file + "': " + ex.Message);
                         // Advance progress by the pages this file was counted with
                         var pagesInFile = pageCountMap.ContainsKey(file) ? pageCountMap[file] : 0;
                         for (var skipped = 0; skipped < pagesInFile; skipped++)
@@ -262,8 +262,8 @@ namespace ExtractGARLALIO.Helpers
                             processed++;
                             try
                             {
-                                var pct = (System.Int32)((processed * 100L) / System.Math.Max(1, totalPages));
-                                pct = System.Math.Max(0, System.Math.Min(100, pct));
+                                var pct = (int)((processed * 100L) / Math.Max(1, totalPages));
+                                pct = Math.Max(0, Math.Min(100, pct));
                                 if (progress != null) progress(pct, file);
                             }
                             catch { }
@@ -274,12 +274,12 @@ namespace ExtractGARLALIO.Helpers
                 // Flush remaining
                 if (current != null && current.PageCount > 0)
                 {
-                    var outPath = System.IO.Path.Combine(finalOutFolder, System.String.Format("{0}_{1}.pdf", outputPrefix, partIndex++));
+                    var outPath = Path.Combine(finalOutFolder, string.Format("{0}_{1}.pdf", outputPrefix, partIndex++));
                     if (!overwrite)
                     {
                         outPath = GetUniqueFilePath(outPath);
                     }
-                    using (var fs = System.IO.File.Create(outPath))
+                    using (var fs = File.Create(outPath))
                     {
                         current.Save(fs, false);
                     }
@@ -306,7 +306,7 @@ namespace ExtractGARLALIO.Helpers
 
         private static string GetOutputPath(string folder, string prefix, int index, bool overwrite)
         {
-            var outPath = System.IO.Path.Combine(folder, System.String.Format("{0}_{1}.pdf", prefix, index));
+            var outPath = Path.Combine(folder, string.Format("{0}_{1}.pdf", prefix, index));
             if (overwrite)
             {
                 return outPath;
@@ -322,25 +322,25 @@ namespace ExtractGARLALIO.Helpers
         /// </summary>
         private static string GetUniqueFilePath(string path)
         {
-            if (!System.IO.File.Exists(path))
+            if (!File.Exists(path))
             {
                 return path;
             }
 
-            var dir = System.IO.Path.GetDirectoryName(path) ?? System.IO.Directory.GetCurrentDirectory();
-            var name = System.IO.Path.GetFileNameWithoutExtension(path);
-            var ext = System.IO.Path.GetExtension(path);
+            var dir = Path.GetDirectoryName(path) ?? Directory.GetCurrentDirectory();
+            var name = Path.GetFileNameWithoutExtension(path);
+            var ext = Path.GetExtension(path);
 
-            for (var i = 1; i < System.Int32.MaxValue; i++)
+            for (var i = 1; i < int.MaxValue; i++)
             {
-                var candidate = System.IO.Path.Combine(dir, System.String.Format("{0} ({1}){2}", name, i, ext));
-                if (!System.IO.File.Exists(candidate))
+                var candidate = Path.Combine(dir, string.Format("{0} ({1}){2}", name, i, ext));
+                if (!File.Exists(candidate))
                 {
                     return candidate;
                 }
             }
 
-            throw new System.IO.IOException("Unable to generate a unique file name for " + path);
+            throw new IOException("Unable to generate a unique file name for " + path);
         }
     }
 }
