@@ -6,10 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using PdfiumViewer;
 using ExtractGARLALIO.Helpers;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.IO;
 
 namespace ExtractGARLALIO
 {
@@ -393,12 +390,12 @@ namespace ExtractGARLALIO
 
              if (string.IsNullOrWhiteSpace(folder) || !Directory.Exists(folder))
              {
-                 try { this.BeginInvoke(new System.Action(() => { lblDetected.Visible = false; _detectedPdfCount = 0; })); } catch { }
+                 try { this.BeginInvoke(new Action(() => { lblDetected.Visible = false; _detectedPdfCount = 0; })); } catch { }
                  return;
              }
 
              // Show scanning state quickly
-             try { this.BeginInvoke(new System.Action(() => { lblDetected.Visible = true; lblDetected.ForeColor = System.Drawing.Color.Gray; lblDetected.Text = "Scanning PDFs..."; })); } catch { }
+             try { this.BeginInvoke(new Action(() => { lblDetected.Visible = true; lblDetected.ForeColor = System.Drawing.Color.Gray; lblDetected.Text = "Scanning PDFs..."; })); } catch { }
 
              try
              {
@@ -431,7 +428,7 @@ namespace ExtractGARLALIO
                  var human = FormatBytes(totalBytes);
                  // Posted with BeginInvoke because the await above may continue on a pool thread.
                  // The stored count is later used as the split progress total.
-                 this.BeginInvoke(new System.Action(() =>
+                 this.BeginInvoke(new Action(() =>
                  {
                      lblDetected.ForeColor = System.Drawing.Color.FromArgb(45, 160, 75);
                      lblDetected.Text = string.Format("✔ {0} PDFs detected ({1})", count.ToString("N0"), human);
@@ -445,7 +442,7 @@ namespace ExtractGARLALIO
                  Console.WriteLine($"Warning: scanning PDFs failed: {ex.Message}");
                  // A failed scan hides the label and resets the count to 0. Split progress then
                  // falls back to the real file list.
-                 try { this.BeginInvoke(new System.Action(() => { lblDetected.Visible = false; _detectedPdfCount = 0; })); } catch { }
+                 try { this.BeginInvoke(new Action(() => { lblDetected.Visible = false; _detectedPdfCount = 0; })); } catch { }
              }
          }
 
@@ -666,7 +663,7 @@ namespace ExtractGARLALIO
             string sourceRootFull;
             // The root is kept with exactly one trailing separator, so the StartsWith test further
             // down cannot match a sibling folder. Example: C:\in\ does not prefix C:\input\x.pdf.
-            try { var sf = System.IO.Path.GetFullPath(sourceDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar); sourceRootFull = sf + Path.DirectorySeparatorChar; }
+            try { var sf = Path.GetFullPath(sourceDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar); sourceRootFull = sf + Path.DirectorySeparatorChar; }
             catch { sourceRootFull = sourceDir; if (!sourceRootFull.EndsWith(Path.DirectorySeparatorChar.ToString())) sourceRootFull += Path.DirectorySeparatorChar; }
 
             // Helper to check directory emptiness
@@ -695,7 +692,7 @@ namespace ExtractGARLALIO
                             {
                                 try
                                 {
-                                    this.BeginInvoke(new System.Action(() =>
+                                    this.BeginInvoke(new Action(() =>
                                     {
                                         // The multiplication is done in long before dividing, and
                                         // the result is clamped to 0–100. Example: 3 files done of
@@ -716,7 +713,7 @@ namespace ExtractGARLALIO
                              // The page counter carries on across files, so output page numbers
                              // never restart within one session. Example: if the counter is 1 and
                              // a 3-page file returns 3, the next file starts at 4.
-                             long endPage = ExtractGARLALIO.Helpers.PdfSplitter.SplitToSinglePages(fileToProcess, destDir, _globalPageCounter, false, progress);
+                             long endPage = PdfSplitter.SplitToSinglePages(fileToProcess, destDir, _globalPageCounter, false, progress);
                              _globalPageCounter = endPage + 1;
                              // After splitting completes, move the original source PDF into
                              // the mirrored structure under the `completed/` folder so
@@ -833,7 +830,7 @@ namespace ExtractGARLALIO
                              ++successCount;
                              // Update overall progress based on per-file completion; use file-count progress
                              processedFiles++;
-                             this.BeginInvoke(new System.Action(() =>
+                             this.BeginInvoke(new Action(() =>
                              {
                                  int percentComplete = (int)((processedFiles * 100L) / totalFiles);
                                  percentComplete = Math.Max(0, Math.Min(100, percentComplete));
@@ -967,7 +964,7 @@ namespace ExtractGARLALIO
                 {
                     // Deduplication runs after the reset and before splitting, so duplicates are
                     // moved out of the source before any page is extracted.
-                    var moved = ExtractGARLALIO.Helpers.PdfDeduplicator.MoveDuplicatePdfs(sourceDir, fullDest, "Duplicate Files");
+                    var moved = PdfDeduplicator.MoveDuplicatePdfs(sourceDir, fullDest, "Duplicate Files");
                     foreach (var m in moved) Console.WriteLine("Duplicate moved: " + m);
                 }
             }
@@ -997,7 +994,7 @@ namespace ExtractGARLALIO
             }
 
             // Clears any pause or cancel flag left by a previous run before the new run begins.
-            ExtractGARLALIO.Helpers.PdfSplitter.ResetRequests();
+            PdfSplitter.ResetRequests();
             ShowSplitControls(true);
 
             await RunSplitPagesAsync(src, dst);
@@ -1134,7 +1131,7 @@ namespace ExtractGARLALIO
                     lastPercent = percent;
                     lastFile = file ?? string.Empty;
 
-                    this.BeginInvoke(new System.Action(() =>
+                    this.BeginInvoke(new Action(() =>
                     {
                         try
                         {
@@ -1194,7 +1191,7 @@ namespace ExtractGARLALIO
             }
             catch (Exception ex)
             {
-                this.BeginInvoke(new System.Action(() =>
+                this.BeginInvoke(new Action(() =>
                 {
                     MessageBox.Show("An error occurred while creating PDF segments: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }));
@@ -1203,7 +1200,7 @@ namespace ExtractGARLALIO
             finally
             {
                 // UI cleanup must run on UI thread
-                this.BeginInvoke(new System.Action(() =>
+                this.BeginInvoke(new Action(() =>
                 {
                     this.Cursor = previousCursor;
                     btnCreateSegments.Enabled = true;
@@ -1270,7 +1267,7 @@ namespace ExtractGARLALIO
                 return;
             }
 
-            ExtractGARLALIO.Helpers.PdfFlattener.ResetRequests();
+            PdfFlattener.ResetRequests();
             ShowFlattenControls(true);
             btnFlatten.Enabled = false;
             btnPauseFlatten.Visible = true;
@@ -1291,7 +1288,7 @@ namespace ExtractGARLALIO
                     lastPercent = percent;
                     lastFile = file ?? string.Empty;
 
-                    this.BeginInvoke(new System.Action(() =>
+                    this.BeginInvoke(new Action(() =>
                     {
                         try { if (toolStripProgressBar != null) toolStripProgressBar.Value = Math.Max(0, Math.Min(100, percent)); } catch { }
                         if (toolStripStatusLabel != null)
@@ -1309,34 +1306,34 @@ namespace ExtractGARLALIO
             // state.
             _flattenTask = Task.Run(() =>
             {
-                ExtractGARLALIO.Helpers.FlattenResult result = ExtractGARLALIO.Helpers.FlattenResult.Completed;
+                FlattenResult result = FlattenResult.Completed;
                 try
                 {
                     int dpiValue = 150;
                     try { dpiValue = (int)numDpi.Value; } catch { dpiValue = 150; }
                     // Flattening works on the destination folder, not the source.
-                    result = ExtractGARLALIO.Helpers.PdfFlattener.FlattenPagesInFolder(fullDest, progress, dpiValue);
+                    result = PdfFlattener.FlattenPagesInFolder(fullDest, progress, dpiValue);
                 }
                 catch (Exception ex)
                 {
-                    result = ExtractGARLALIO.Helpers.FlattenResult.Cancelled;
-                    this.BeginInvoke(new System.Action(() => MessageBox.Show("An error occurred while flattening PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
+                    result = FlattenResult.Cancelled;
+                    this.BeginInvoke(new Action(() => MessageBox.Show("An error occurred while flattening PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                 }
                 finally
                 {
-                    this.BeginInvoke(new System.Action(() =>
+                    this.BeginInvoke(new Action(() =>
                     {
                         this.Cursor = previousCursor;
                         btnFlatten.Enabled = true;
 
                         // Final UI state based on completion result
-                        if (result == ExtractGARLALIO.Helpers.FlattenResult.Completed)
+                        if (result == FlattenResult.Completed)
                         {
                             ShowFlattenControls(false);
                             if (toolStripProgressBar != null) toolStripProgressBar.Value = 100;
                             if (toolStripStatusLabel != null) toolStripStatusLabel.Text = "Flatten complete";
                         }
-                        else if (result == ExtractGARLALIO.Helpers.FlattenResult.Paused)
+                        else if (result == FlattenResult.Paused)
                         {
                             // show Resume so user can continue
                             try { btnPauseFlatten.Visible = false; } catch { }
@@ -1372,7 +1369,7 @@ namespace ExtractGARLALIO
             try
             {
                 // Single-click pause semantics
-                Helpers.PdfFlattener.PauseRequested = true;
+                PdfFlattener.PauseRequested = true;
                 try { btnPauseFlatten.Visible = false; } catch { }
                 try { btnResumeFlatten.Visible = true; } catch { }
                 try { btnCancelFlatten.Visible = false; } catch { }
@@ -1385,7 +1382,7 @@ namespace ExtractGARLALIO
             try
             {
                 // Resume semantics
-                Helpers.PdfFlattener.PauseRequested = false;
+                PdfFlattener.PauseRequested = false;
                 try { btnResumeFlatten.Visible = false; } catch { }
                 try { btnPauseFlatten.Visible = true; } catch { }
                 try { btnCancelFlatten.Visible = false; } catch { }
@@ -1402,12 +1399,12 @@ namespace ExtractGARLALIO
                 int lastPercent = 0;
                 string lastFile = string.Empty;
 
-                var progress = new System.Action<int, string>((p, f) =>
+                var progress = new Action<int, string>((p, f) =>
                 {
                     lastPercent = p; lastFile = f ?? string.Empty;
                     try
                     {
-                        this.BeginInvoke(new System.Action(() =>
+                        this.BeginInvoke(new Action(() =>
                         {
                             try { if (toolStripProgressBar != null) toolStripProgressBar.Value = Math.Max(0, Math.Min(100, p)); } catch { }
                             if (toolStripStatusLabel != null)
@@ -1422,27 +1419,27 @@ namespace ExtractGARLALIO
 
                 _flattenTask = Task.Run(() =>
                 {
-                    Helpers.FlattenResult result = Helpers.FlattenResult.Completed;
+                    FlattenResult result = FlattenResult.Completed;
                     try
                     {
-                        result = Helpers.PdfFlattener.FlattenPagesInFolder(destDir, progress, dpi);
+                        result = PdfFlattener.FlattenPagesInFolder(destDir, progress, dpi);
                     }
                     catch (Exception ex)
                     {
-                        result = Helpers.FlattenResult.Cancelled;
-                        this.BeginInvoke(new System.Action(() => MessageBox.Show("An error occurred while flattening PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
+                        result = FlattenResult.Cancelled;
+                        this.BeginInvoke(new Action(() => MessageBox.Show("An error occurred while flattening PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                     }
                     finally
                     {
-                        this.BeginInvoke(new System.Action(() =>
+                        this.BeginInvoke(new Action(() =>
                         {
-                            if (result == Helpers.FlattenResult.Completed)
+                            if (result == FlattenResult.Completed)
                             {
                                 ShowFlattenControls(false);
                                 if (toolStripProgressBar != null) toolStripProgressBar.Value = 100;
                                 if (toolStripStatusLabel != null) toolStripStatusLabel.Text = "Flatten complete";
                             }
-                            else if (result == Helpers.FlattenResult.Paused)
+                            else if (result == FlattenResult.Paused)
                             {
                                 // pause occurred during resume
                                 try { btnPauseFlatten.Visible = false; } catch { }
@@ -1477,7 +1474,7 @@ namespace ExtractGARLALIO
             try
             {
                 // Hides every control at once. The running task later reports the cancelled state.
-                Helpers.PdfFlattener.CancelRequested = true;
+                PdfFlattener.CancelRequested = true;
                 try { btnPauseFlatten.Visible = false; } catch { }
                 try { btnResumeFlatten.Visible = false; } catch { }
                 try { btnCancelFlatten.Visible = false; } catch { }
@@ -1547,7 +1544,7 @@ namespace ExtractGARLALIO
                 return;
             }
 
-            ExtractGARLALIO.Helpers.PdfCompressor.ResetRequests();
+            PdfCompressor.ResetRequests();
             ShowCompressControls(true);
             btnCompress.Enabled = false;
             btnPauseCompress.Visible = true;
@@ -1575,7 +1572,7 @@ namespace ExtractGARLALIO
                 {
                     lastPercent = percent;
                     lastFile = file ?? string.Empty;
-                    this.BeginInvoke(new System.Action(() =>
+                    this.BeginInvoke(new Action(() =>
                     {
                         try { if (toolStripProgressBar != null) toolStripProgressBar.Value = Math.Max(0, Math.Min(100, percent)); } catch { }
                         if (toolStripStatusLabel != null)
@@ -1588,10 +1585,10 @@ namespace ExtractGARLALIO
                 catch { }
             });
 
-            var compressResult = ExtractGARLALIO.Helpers.CompressResult.Completed;
+            var compressResult = CompressResult.Completed;
             // LongRunning asks for a dedicated thread, so a long Ghostscript run does not hold a
             // pool thread.
-            var t = Task.Factory.StartNew(() => ExtractGARLALIO.Helpers.PdfCompressor.CompressPagesInFolder(destDirResolved, progress, dpi, jpegQuality, colorMode), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            var t = Task.Factory.StartNew(() => PdfCompressor.CompressPagesInFolder(destDirResolved, progress, dpi, jpegQuality, colorMode), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             _compressTask = t;
             try
             {
@@ -1600,24 +1597,24 @@ namespace ExtractGARLALIO
             catch (Exception ex)
             {
                 // A failure is shown and ends the run as cancelled, not as complete.
-                compressResult = ExtractGARLALIO.Helpers.CompressResult.Cancelled;
-                this.BeginInvoke(new System.Action(() => MessageBox.Show("An error occurred while compressing PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
+                compressResult = CompressResult.Cancelled;
+                this.BeginInvoke(new Action(() => MessageBox.Show("An error occurred while compressing PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
             }
             finally
             {
                 // UI cleanup on UI thread
-                this.BeginInvoke(new System.Action(() =>
+                this.BeginInvoke(new Action(() =>
                 {
                     this.Cursor = previousCursor;
                     btnCompress.Enabled = true;
 
-                    if (compressResult == ExtractGARLALIO.Helpers.CompressResult.Completed)
+                    if (compressResult == CompressResult.Completed)
                     {
                         ShowCompressControls(false);
                         if (toolStripProgressBar != null) toolStripProgressBar.Value = 100;
                         if (toolStripStatusLabel != null) toolStripStatusLabel.Text = "Compression complete";
                     }
-                    else if (compressResult == ExtractGARLALIO.Helpers.CompressResult.Paused)
+                    else if (compressResult == CompressResult.Paused)
                     {
                         try { btnPauseCompress.Visible = false; } catch { }
                         try { btnResumeCompress.Visible = true; } catch { }
@@ -1646,7 +1643,7 @@ namespace ExtractGARLALIO
         {
             try
             {
-                ExtractGARLALIO.Helpers.PdfCompressor.PauseRequested = true;
+                PdfCompressor.PauseRequested = true;
                 try { btnPauseCompress.Visible = false; } catch { }
                 try { btnResumeCompress.Visible = true; } catch { }
             }
@@ -1657,7 +1654,7 @@ namespace ExtractGARLALIO
         {
             try
             {
-                ExtractGARLALIO.Helpers.PdfCompressor.PauseRequested = false;
+                PdfCompressor.PauseRequested = false;
                 try { btnResumeCompress.Visible = false; } catch { }
                 try { btnPauseCompress.Visible = true; } catch { }
 
@@ -1677,12 +1674,12 @@ namespace ExtractGARLALIO
                 int lastPercent = 0;
                 string lastFile = string.Empty;
 
-                var progress = new System.Action<int, string>((p, f) =>
+                var progress = new Action<int, string>((p, f) =>
                 {
                     lastPercent = p; lastFile = f ?? string.Empty;
                     try
                     {
-                        this.BeginInvoke(new System.Action(() =>
+                        this.BeginInvoke(new Action(() =>
                         {
                             try { if (toolStripProgressBar != null) toolStripProgressBar.Value = Math.Max(0, Math.Min(100, p)); } catch { }
                             if (toolStripStatusLabel != null)
@@ -1697,31 +1694,31 @@ namespace ExtractGARLALIO
 
                 _compressTask = Task.Run(async () =>
                 {
-                    ExtractGARLALIO.Helpers.CompressResult result = ExtractGARLALIO.Helpers.CompressResult.Completed;
+                    CompressResult result = CompressResult.Completed;
                     // Same dedicated-thread start as the first run. The outer Task.Run lets the
                     // click handler return at once.
-                    var t = Task.Factory.StartNew(() => Helpers.PdfCompressor.CompressPagesInFolder(destDir, progress, dpi, jpegQuality, colorMode), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+                    var t = Task.Factory.StartNew(() => PdfCompressor.CompressPagesInFolder(destDir, progress, dpi, jpegQuality, colorMode), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                     try
                     {
                         result = await t.ConfigureAwait(false);
                     }
                     catch (Exception ex)
                     {
-                        result = ExtractGARLALIO.Helpers.CompressResult.Cancelled;
-                        this.BeginInvoke(new System.Action(() => MessageBox.Show("An error occurred while compressing PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
+                        result = CompressResult.Cancelled;
+                        this.BeginInvoke(new Action(() => MessageBox.Show("An error occurred while compressing PDFs: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                     }
                     finally
                     {
-                        this.BeginInvoke(new System.Action(() =>
+                        this.BeginInvoke(new Action(() =>
                         {
-                            if (result == ExtractGARLALIO.Helpers.CompressResult.Completed)
+                            if (result == CompressResult.Completed)
                             {
                                 ShowCompressControls(false);
                                 if (toolStripProgressBar != null) toolStripProgressBar.Value = 100;
                                 if (toolStripStatusLabel != null) toolStripStatusLabel.Text = "Compression complete";
                                 MessageBox.Show("Compression completed.", "Compress", MessageBoxButtons.OK, MessageBoxIcon.Information);
                             }
-                            else if (result == Helpers.CompressResult.Paused)
+                            else if (result == CompressResult.Paused)
                             {
                                 try { btnPauseCompress.Visible = false; } catch { }
                                 try { btnResumeCompress.Visible = true; } catch { }
@@ -1788,7 +1785,7 @@ namespace ExtractGARLALIO
             try
             {
                 // Single-click pause semantics
-                ExtractGARLALIO.Helpers.PdfSplitter.PauseRequested = true;
+                PdfSplitter.PauseRequested = true;
                 try { btnPauseSplit.Visible = false; } catch { }
                 try { btnResumeSplit.Visible = true; } catch { }
                 try { btnCancelSplit.Visible = false; } catch { }
@@ -1801,7 +1798,7 @@ namespace ExtractGARLALIO
             try
             {
                 // Resume semantics
-                ExtractGARLALIO.Helpers.PdfSplitter.PauseRequested = false;
+                PdfSplitter.PauseRequested = false;
                 try { btnResumeSplit.Visible = false; } catch { }
                 try { btnPauseSplit.Visible = true; } catch { }
                 try { btnCancelSplit.Visible = false; } catch { }
@@ -1813,7 +1810,7 @@ namespace ExtractGARLALIO
         {
             try
             {
-                ExtractGARLALIO.Helpers.PdfSplitter.CancelRequested = true;
+                PdfSplitter.CancelRequested = true;
                 try { btnPauseSplit.Visible = false; } catch { }
                 try { btnResumeSplit.Visible = false; } catch { }
                 try { btnCancelSplit.Visible = false; } catch { }
