@@ -926,9 +926,9 @@ namespace ExtractGARLALIO
                 // for a child of C:\Data. The test rejects the destination when it equals the
                 // source, lies inside it, or contains it.
                 string absDest = (fullDest.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase) ? fullDest : fullDest + Path.DirectorySeparatorChar);
-                string destWithSep = (absSource.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase) ? absSource : absSource + Path.DirectorySeparatorChar);
+                string sourceWithSep = (absSource.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase) ? absSource : absSource + Path.DirectorySeparatorChar);
 
-                if (string.Equals(fullDest, absSource, StringComparison.OrdinalIgnoreCase) || absDest.StartsWith(destWithSep, StringComparison.OrdinalIgnoreCase) || destWithSep.StartsWith(absDest, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(fullDest, absSource, StringComparison.OrdinalIgnoreCase) || absDest.StartsWith(sourceWithSep, StringComparison.OrdinalIgnoreCase) || sourceWithSep.StartsWith(absDest, StringComparison.OrdinalIgnoreCase))
                 {
                     MessageBox.Show("Destination folder is the same as, a parent of, or a child of the source folder. Reset is not allowed to avoid deleting source files. Choose a different destination.", "Invalid Folders", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
@@ -948,8 +948,8 @@ namespace ExtractGARLALIO
                 var mergedFolder = Path.Combine(fullDest, "merged_pdfs");
                 if (Directory.Exists(mergedFolder)) Directory.Delete(mergedFolder, true);
                 Directory.CreateDirectory(mergedFolder);
-                var completedFolder2 = Path.Combine(fullDest, "completed");
-                try { if (!Directory.Exists(completedFolder2)) Directory.CreateDirectory(completedFolder2); } catch (Exception exC) { MessageBox.Show("Warning: could not create 'completed' folder: " + exC.Message + "\nSplitting will continue but originals may not be moved.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning); }
+                var completedFolder = Path.Combine(fullDest, "completed");
+                try { if (!Directory.Exists(completedFolder)) Directory.CreateDirectory(completedFolder); } catch (Exception exC) { MessageBox.Show("Warning: could not create 'completed' folder: " + exC.Message + "\nSplitting will continue but originals may not be moved.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning); }
             }
             catch (Exception ex)
             {
