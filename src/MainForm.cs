@@ -168,8 +168,7 @@ namespace ExtractGARLALIO
 
             // The result has no trailing separator. The root and overlap comparisons in the split
             // handler rely on this form.
-            var full = Path.GetFullPath(destInput).TrimEnd(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
-            return full;
+            return Path.GetFullPath(destInput).TrimEnd(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
         }
 
         // Handle source folder selection
@@ -1243,7 +1242,7 @@ namespace ExtractGARLALIO
 
         private void btnFlatten_Click(object sender, EventArgs e)
         {
-            // require an explicit source folder for third-phase operation
+            // require an explicit source folder
             var sourceDir = txtSource.Text;
             var destDir = txtDest.Text;
 
@@ -1536,9 +1535,7 @@ namespace ExtractGARLALIO
                 return;
             }
 
-            var destDirResolved = resolvedDest;
-
-            if (string.IsNullOrWhiteSpace(destDirResolved) || !Directory.Exists(destDirResolved))
+            if (string.IsNullOrWhiteSpace(resolvedDest) || !Directory.Exists(resolvedDest))
             {
                 MessageBox.Show("Please select a valid destination folder.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
@@ -1588,7 +1585,7 @@ namespace ExtractGARLALIO
             var compressResult = CompressResult.Completed;
             // LongRunning asks for a dedicated thread, so a long Ghostscript run does not hold a
             // pool thread.
-            var t = Task.Factory.StartNew(() => PdfCompressor.CompressPagesInFolder(destDirResolved, progress, dpi, jpegQuality, colorMode), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            var t = Task.Factory.StartNew(() => PdfCompressor.CompressPagesInFolder(resolvedDest, progress, dpi, jpegQuality, colorMode), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             _compressTask = t;
             try
             {
