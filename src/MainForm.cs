@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -941,7 +942,7 @@ namespace ExtractGARLALIO
                 // merged_pdfs below; completed, Duplicate Files and any other file stay. The
                 // guards above must stay ahead of these lines.
                 Directory.CreateDirectory(fullDest);
-                foreach (var old in Directory.GetFiles(fullDest).Where(f => System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(f), @"^(page_\d+\.pdf|flatten\.state\.json|compress\.state\.json)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)))
+                foreach (var old in Directory.GetFiles(fullDest).Where(f => Regex.IsMatch(Path.GetFileName(f), @"^(page_\d+\.pdf|flatten\.state\.json|compress\.state\.json)$", RegexOptions.IgnoreCase)))
                     File.Delete(old);
                 // Recreate common subfolders upfront
                 var mergedFolder = Path.Combine(fullDest, "merged_pdfs");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -48,13 +49,13 @@ namespace ExtractGARLALIO.Tests
         }
 
         /// <summary>
-        /// A PDF written by hand with one page per font, each font a standard one that is not
+        /// A PDF written by hand with one page per font, each font a made-up name that is not
         /// embedded, so Ghostscript reports loading a substitute for every page.
         /// </summary>
         public static void UnembeddedFontPages(string path, int pages)
         {
             const string content = "BT /F1 12 Tf 10 50 Td (Text) Tj ET";
-            var objects = new System.Collections.Generic.List<string>
+            var objects = new List<string>
             {
                 "<< /Type /Catalog /Pages 2 0 R >>",
                 "<< /Type /Pages /Kids [" + string.Join(" ", Enumerable.Range(0, pages).Select(i => (4 + 2 * i) + " 0 R")) + $"] /Count {pages} /MediaBox [0 0 200 100] >>",
